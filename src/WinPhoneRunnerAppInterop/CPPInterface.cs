@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Resources;
 using System.Windows;
 using System.Windows.Threading;
 using Microsoft.Advertising.Mobile.UI;

@@ -1,14 +1,10 @@
 #if WINDOWS_PHONE7
 using System.Windows;
 #endif
-using GoogleAnalytics;
-using GoogleAnalytics.Core;
 using WinPhoneRunnerAppComponent;
 using Microsoft.Phone.BackgroundTransfer;
 using Microsoft.Advertising.Mobile.UI;
 using System.Windows.Controls;
-
-using Windows.Phone.Devices.Power;  // for getting battery charge level
 
 using System.Runtime.Serialization.Json;
 
@@ -17,8 +13,6 @@ using System.Windows.Threading;
 using Windows.ApplicationModel.Store;
 using WinPhoneRunnerAppInterop;
 #endif
-using System.Windows.Shapes;
-using Rectangle = System.Windows.Shapes.Rectangle;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 

@@ -52,6 +52,13 @@ namespace WinPhoneRunnerAppInterop
 		public const int TILE_TYPE_ICONIC = 1;
 		public const int TILE_TYPE_CYCLE = 2;
 
+		public static class TileType
+		{
+			public const int Flip = TILE_TYPE_FLIP;
+			public const int Iconic = TILE_TYPE_ICONIC;
+			public const int Cyclic = TILE_TYPE_CYCLE;
+		}
+
 		// MEMBERS
 
         Direct3DBackground m_d3dBackground;
@@ -401,7 +408,6 @@ namespace WinPhoneRunnerAppInterop
 			ms_page.Dispatcher.BeginInvoke(() =>
 			{
 				WebClient wc = new WebClient();
-				wc.AllowReadStreamBuffering = true;
 				wc.OpenReadCompleted += new OpenReadCompletedEventHandler(wc_OpenReadCompleted);
 				wc.OpenReadAsync(new Uri(_url), _id);
 			});

@@ -1,0 +1,21 @@
+// Stands for what the phone SDK's XAML build step generates from App.xaml (App.g.i.cs).
+using System;
+using System.Windows;
+
+namespace WinPhoneRunnerAppInterop
+{
+    public partial class App : Application
+    {
+        private bool _contentLoaded;
+
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Application.LoadComponent(this, new Uri("/WinPhoneRunnerAppInterop;component/App.xaml", UriKind.Relative));
+        }
+    }
+}
