@@ -8,19 +8,20 @@ using Xunit;
 
 namespace WinPhoneRunnerAppInterop.Tests
 {
-    // a server on 127.0.0.1: /missing is not found; a POST is echoed; anything else answers "hello"
-    public class HttpTests : IDisposable
+    // a server on 127.0.0.1, on a port it picks: /missing... is not found; a POST is echoed; anything else answers "hello"
+    public class WebServer : IDisposable
     {
         private HttpListener m_server = new HttpListener();
-        private string m_url;
 
-        public HttpTests()
+        public WebServer()
         {
-            m_url = "http://127.0.0.1:" + Phone.FreePort() + "/";
-            m_server.Prefixes.Add(m_url);
+            Url = "http://127.0.0.1:" + Phone.FreePort() + "/";
+            m_server.Prefixes.Add(Url);
             m_server.Start();
             Task.Run(Serve);
         }
+
+        public string Url { get; private set; }
 
         private async Task Serve()
         {
@@ -29,7 +30,7 @@ namespace WinPhoneRunnerAppInterop.Tests
                 HttpListenerContext context = await m_server.GetContextAsync();
                 string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                 byte[] answer = Encoding.UTF8.GetBytes(context.Request.HttpMethod == "POST" ? body : "hello");
-                context.Response.StatusCode = context.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
+                context.Response.StatusCode = context.Request.Url.AbsolutePath.StartsWith("/missing") ? 404 : 200;
                 context.Response.OutputStream.Write(answer, 0, answer.Length);
                 context.Response.Close();
             }
@@ -38,6 +39,22 @@ namespace WinPhoneRunnerAppInterop.Tests
         public void Dispose()
         {
             m_server.Close();
+        }
+    }
+
+    public class HttpTests : IDisposable
+    {
+        private WebServer m_server = new WebServer();
+        private string m_url;
+
+        public HttpTests()
+        {
+            m_url = m_server.Url;
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
         }
 
         [Fact]
