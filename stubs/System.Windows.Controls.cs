@@ -19,20 +19,15 @@ namespace System.Windows.Controls
     {
     }
 
-    // the surface the runner draws on
+    // the surface the runner draws on; nothing is drawn here
     public class DrawingSurfaceBackgroundGrid : Panel
     {
-        public object ContentProvider { get; private set; }
-        public object ManipulationHandler { get; private set; }
-
         public void SetBackgroundContentProvider(object _provider)
         {
-            ContentProvider = _provider;
         }
 
         public void SetBackgroundManipulationHandler(object _handler)
         {
-            ManipulationHandler = _handler;
         }
     }
 

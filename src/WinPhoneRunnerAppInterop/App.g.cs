@@ -6,15 +6,15 @@ namespace WinPhoneRunnerAppInterop
 {
     public partial class App : Application
     {
-        private bool _contentLoaded;
+        private bool m_contentLoaded;
 
         public void InitializeComponent()
         {
-            if (_contentLoaded)
+            if (m_contentLoaded)
             {
                 return;
             }
-            _contentLoaded = true;
+            m_contentLoaded = true;
             Application.LoadComponent(this, new Uri("/WinPhoneRunnerAppInterop;component/App.xaml", UriKind.Relative));
         }
     }

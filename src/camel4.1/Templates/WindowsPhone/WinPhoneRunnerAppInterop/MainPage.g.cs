@@ -22,15 +22,15 @@ namespace WinPhoneRunnerAppInterop
         internal TextBlock MessageTitle;
         internal TextBlock MessageBody;
 
-        private bool _contentLoaded;
+        private bool m_contentLoaded;
 
         public void InitializeComponent()
         {
-            if (_contentLoaded)
+            if (m_contentLoaded)
             {
                 return;
             }
-            _contentLoaded = true;
+            m_contentLoaded = true;
             Application.LoadComponent(this, new Uri("/WinPhoneRunnerAppInterop;component/MainPage.xaml", UriKind.Relative));
             DrawingSurfaceBackground = (DrawingSurfaceBackgroundGrid)FindName("DrawingSurfaceBackground");
             InputDialog = (StackPanel)FindName("InputDialog");
