@@ -40,8 +40,6 @@ namespace MockIAPLib
         internal static Dictionary<string, string> ms_receipts = new Dictionary<string, string>();
         internal static HashSet<string> ms_approved = new HashSet<string>();
 
-        internal static bool ms_mockMode;
-
         public static void Init()
         {
             lock (ms_lock)
@@ -53,9 +51,9 @@ namespace MockIAPLib
             }
         }
 
+        // this stand-in has no live store behind it: it always runs in mock mode
         public static void RunInMockMode(bool _mockMode)
         {
-            ms_mockMode = _mockMode;
         }
 
         public static void SetListingInformation(int _ageRating, string _currentMarket, string _description, string _formattedPrice, string _name)

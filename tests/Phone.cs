@@ -2,13 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows;
 using WinPhoneRunnerAppComponent;
-using WinPhoneRunnerAppInterop;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
