@@ -86,11 +86,13 @@ namespace Windows.System
 {
     public static class Launcher
     {
-        // hands the URI to the phone, which opens it in the app that takes it; here it is written out
-        public static Task<bool> LaunchUriAsync(Uri _uri)
+        // hands the URI to the phone, which opens it in the app that takes it and answers later, off the
+        // caller's thread; here it is written out
+        public static async Task<bool> LaunchUriAsync(Uri _uri)
         {
+            await Task.Delay(10).ConfigureAwait(false);
             Console.WriteLine("launcher: " + _uri);
-            return Task.FromResult(true);
+            return true;
         }
     }
 }

@@ -77,5 +77,16 @@ namespace WinPhoneRunnerAppInterop.Tests
             Phone.Start().HttpGet(m_url + "missing", 9);
             Phone.WaitForCall("SetHttpResult(, 404, 9)");
         }
+
+        [Fact]
+        public void RefusedConnectionAnswersNoStatus()
+        {
+            ICPPInterface app = Phone.Start();
+            string closed = "http://127.0.0.1:" + Phone.FreePort() + "/";
+            app.HttpGet(closed, 10);
+            app.HttpPost(closed, "ping", 11);
+            Phone.WaitForCall("SetHttpResult(, 0, 10)");
+            Phone.WaitForCall("SetHttpResult(, 0, 11)");
+        }
     }
 }

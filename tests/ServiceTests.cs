@@ -32,6 +32,14 @@ namespace WinPhoneRunnerAppInterop.Tests
         }
 
         [Fact]
+        public void OpenURLAnswersWhetherTheLaunchSucceeded()
+        {
+            ICPPInterface app = Phone.Start();
+            Assert.True(app.OpenURL("http://example.com/"));
+            Assert.False(app.OpenURL("not a url"));
+        }
+
+        [Fact]
         public void FlurryGetsSessionAndEventsWithParameters()
         {
             ICPPInterface app = Phone.Start();

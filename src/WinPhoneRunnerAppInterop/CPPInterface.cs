@@ -424,16 +424,22 @@ namespace WinPhoneRunnerAppInterop
 
         bool m_ret = false;
 
-        private async void DoOpenURL(string _url)
+        private async System.Threading.Tasks.Task DoOpenURL(string _url)
         {
             var uri = new Uri(_url);
-            m_ret = await Windows.System.Launcher.LaunchUriAsync(uri);
+            m_ret = await Windows.System.Launcher.LaunchUriAsync(uri).ConfigureAwait(false);
         }
 
         public bool OpenURL(string _url)
         {
             m_ret = false;
-            DoOpenURL(_url);
+            try
+            {
+                DoOpenURL(_url).Wait();
+            }
+            catch (AggregateException)
+            {
+            }
             return m_ret;
         }
 

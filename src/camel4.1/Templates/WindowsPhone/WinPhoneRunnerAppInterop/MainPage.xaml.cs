@@ -423,7 +423,7 @@ namespace WinPhoneRunnerAppInterop
 				// how to access the http status code:
 				WebException webEx = (WebException)e.Error;
 				HttpWebResponse response = (HttpWebResponse)webEx.Response;
-				status = (int)response.StatusCode;
+				status = (response != null) ? (int)response.StatusCode : 0;
 			}
 			else
 			{
@@ -462,7 +462,7 @@ namespace WinPhoneRunnerAppInterop
 				// how to access the http status code:
 				WebException webEx = (WebException)e.Error;
 				HttpWebResponse response = (HttpWebResponse)webEx.Response;
-				status = (int)response.StatusCode;
+				status = (response != null) ? (int)response.StatusCode : 0;
 			}
 			System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
 
