@@ -15,15 +15,15 @@ namespace WinPhoneRunnerAppInterop
 {
 	public class AudioThreadClass
 	{
-		public WinPhoneRunnerAppComponent.AudioInterface m_TestClass;
+		public WinPhoneRunnerAppComponent.AudioInterface m_audioInterface;
 		public AudioThreadClass()
 		{
-			m_TestClass = new WinPhoneRunnerAppComponent.AudioInterface();
+			m_audioInterface = new WinPhoneRunnerAppComponent.AudioInterface();
 		}
 
 		public void AudioThreadWorker()
 		{
-			m_TestClass.ThreadFunction();
+			m_audioInterface.ThreadFunction();
 		}
 	}
 
@@ -32,12 +32,12 @@ namespace WinPhoneRunnerAppInterop
     {
 
 		//C++
-		const int EVDAREN_ORIENTATION_LANDSCAPE_RIGHT = 0x0001;
-		const int EVDAREN_ORIENTATION_LANDSCAPE_LEFT = 0x0002;
-		const int EVDAREN_ORIENTATION_PORTRAIT_CORRECT = 0x0004;
-		const int EVDAREN_ORIENTATION_PORTRAIT_UPSIDE_DOWN = 0x0008;
-		const int EVDAREN_ORIENTATION_PORTRAIT = 0x0004 | 0x0008;
-		const int EVDAREN_ORIENTATION_LANDSCAPE = 0x0001 | 0x0002;
+		const int RUNNER_ORIENTATION_LANDSCAPE_RIGHT = 0x0001;
+		const int RUNNER_ORIENTATION_LANDSCAPE_LEFT = 0x0002;
+		const int RUNNER_ORIENTATION_PORTRAIT_CORRECT = 0x0004;
+		const int RUNNER_ORIENTATION_PORTRAIT_UPSIDE_DOWN = 0x0008;
+		const int RUNNER_ORIENTATION_PORTRAIT = RUNNER_ORIENTATION_PORTRAIT_CORRECT | RUNNER_ORIENTATION_PORTRAIT_UPSIDE_DOWN;
+		const int RUNNER_ORIENTATION_LANDSCAPE = RUNNER_ORIENTATION_LANDSCAPE_RIGHT | RUNNER_ORIENTATION_LANDSCAPE_LEFT;
 
 		const int WP8_AD_TYPE_XXL_IMAGE = 0;
 		const int WP8_AD_TYPE_XL_IMAGE = 1;
@@ -355,31 +355,29 @@ namespace WinPhoneRunnerAppInterop
 			}
 		}
 
-		//what WP8 defines as being an orientation and how the EvdaRen runner does it are quite different
+		//what WP8 defines as being an orientation and how the runner does it are quite different
 		//so translate them into their equivalents.
 		private int TranslateOrientation(PageOrientation _orientation)
 		{
-			PageOrientation po;
-			po = _orientation;
-			switch (po)
+			switch (_orientation)
 			{
 				case PageOrientation.None:
-					return EVDAREN_ORIENTATION_PORTRAIT;
+					return RUNNER_ORIENTATION_PORTRAIT;
 				case PageOrientation.Portrait:
-					return EVDAREN_ORIENTATION_PORTRAIT;
+					return RUNNER_ORIENTATION_PORTRAIT;
 				case PageOrientation.Landscape:		//ambiguous. WP8 doesnt specify left/right
-					return EVDAREN_ORIENTATION_LANDSCAPE;
+					return RUNNER_ORIENTATION_LANDSCAPE;
 				case PageOrientation.PortraitUp:
-					return EVDAREN_ORIENTATION_PORTRAIT_CORRECT;
+					return RUNNER_ORIENTATION_PORTRAIT_CORRECT;
 				case PageOrientation.PortraitDown:
-					return EVDAREN_ORIENTATION_PORTRAIT_UPSIDE_DOWN;
+					return RUNNER_ORIENTATION_PORTRAIT_UPSIDE_DOWN;
 				case PageOrientation.LandscapeLeft:
-					return EVDAREN_ORIENTATION_LANDSCAPE_LEFT;
+					return RUNNER_ORIENTATION_LANDSCAPE_LEFT;
 				case PageOrientation.LandscapeRight:
-					return EVDAREN_ORIENTATION_LANDSCAPE_RIGHT;
+					return RUNNER_ORIENTATION_LANDSCAPE_RIGHT;
 			}
 
-			return EVDAREN_ORIENTATION_PORTRAIT;
+			return RUNNER_ORIENTATION_PORTRAIT;
 		}
 
 
