@@ -41,7 +41,7 @@ namespace WinPhoneRunnerAppInterop.Tests
         public void IconicTileTakesColourAndWideContentAndIgnoresFlipCalls()
         {
             ICPPInterface app = StartWithTile(typeof(IconicTileData));
-            Assert.Equal(MainPage.TILE_TYPE_ICONIC, MainPage.ms_TileType);
+            Assert.Equal(MainPage.TileType.Iconic, MainPage.ms_TileType);
             app.SetTile_Iconic_BackgroundColour(10, 20, 30);
             app.SetTile_Iconic_WideContent("second", 1);
             app.SetTile_Iconic_WideContent("first", 7);

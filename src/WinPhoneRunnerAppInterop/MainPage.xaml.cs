@@ -47,16 +47,12 @@ namespace WinPhoneRunnerAppInterop
 
 		// TILE
 
-		public const int TILE_TYPE_UNKNOWN = -1;
-		public const int TILE_TYPE_FLIP = 0;
-		public const int TILE_TYPE_ICONIC = 1;
-		public const int TILE_TYPE_CYCLE = 2;
-
 		public static class TileType
 		{
-			public const int Flip = TILE_TYPE_FLIP;
-			public const int Iconic = TILE_TYPE_ICONIC;
-			public const int Cyclic = TILE_TYPE_CYCLE;
+			public const int Unknown = -1;
+			public const int Flip = 0;
+			public const int Iconic = 1;
+			public const int Cyclic = 2;
 		}
 
 		// MEMBERS
@@ -159,7 +155,7 @@ namespace WinPhoneRunnerAppInterop
 
 		private void DetermineTileType()
 		{
-			ms_TileType = TILE_TYPE_UNKNOWN;
+			ms_TileType = TileType.Unknown;
 			Microsoft.Phone.Shell.ShellTile tile = Microsoft.Phone.Shell.ShellTile.ActiveTiles.First();
 
 			if (tile != null)
@@ -168,7 +164,7 @@ namespace WinPhoneRunnerAppInterop
 				{
 					Microsoft.Phone.Shell.StandardTileData stdTile = new Microsoft.Phone.Shell.StandardTileData();
 					tile.Update(stdTile);
-					ms_TileType = TILE_TYPE_FLIP;
+					ms_TileType = TileType.Flip;
 				}
 				catch
 				{
@@ -176,7 +172,7 @@ namespace WinPhoneRunnerAppInterop
 					{
 						Microsoft.Phone.Shell.IconicTileData iconicTile = new Microsoft.Phone.Shell.IconicTileData();
 						tile.Update(iconicTile);
-						ms_TileType = TILE_TYPE_ICONIC;
+						ms_TileType = TileType.Iconic;
 					}
 					catch
 					{
@@ -184,11 +180,11 @@ namespace WinPhoneRunnerAppInterop
 						{
 							Microsoft.Phone.Shell.CycleTileData cycleTile = new Microsoft.Phone.Shell.CycleTileData();
 							tile.Update(cycleTile);
-							ms_TileType = TILE_TYPE_CYCLE;
+							ms_TileType = TileType.Cyclic;
 						}
 						catch
 						{
-							ms_TileType = TILE_TYPE_UNKNOWN;
+							ms_TileType = TileType.Unknown;
 						}
 					}
 				}
