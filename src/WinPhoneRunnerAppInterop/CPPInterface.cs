@@ -579,8 +579,7 @@ namespace WinPhoneRunnerAppInterop
 
         public string IAPProductDetails(int _listIndex)
         {
-            string _productDetails = m_iap.ProductDetails(_listIndex);
-            return _productDetails;
+            return m_iap.ProductDetails(_listIndex);
         }
 
         public string IAPProductFiles(int _listIndex)
